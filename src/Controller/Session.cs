@@ -106,7 +106,7 @@ namespace DALTETEC.Photobomb.Controller
             );
         }
 
-        private static void FetchPhotoAssets()
+        public static void FetchPhotoAssets()
         {
             foreach (var photo in Photos)
             {

@@ -70,7 +70,7 @@ namespace DALTETEC.Photobomb.Data
 
 		public abstract void FetchPhotos(Action<List<Model.Photo>> onSuccess, Action onFailure);
 
-		public abstract void DownloadPhotoAsset(Model.Photo photo, Model.Photo.ImageAsset asset, Action onDownloaded, Action onDownloadFailed);
+		public abstract void DownloadPhotoAsset(Model.Photo photo, Model.Photo.ImageAsset asset, Action onSuccess, Action onFailure = null);
 		
 		#endregion
 	}

@@ -37,7 +37,7 @@ namespace DALTETEC.Photobomb.Data
 			// first time.
 
 			string cacheRootPath = Local.CachedAssetsPath;
-			string url = (asset == Photo.ImageAsset.Base) ? photo.BaseImagePath : photo.MaskImagePath;
+			string url = (asset == Photo.ImageAsset.BaseImage) ? photo.BaseImagePath : photo.MaskImagePath;
 			string resourceFilename = Path.GetFileName(url);
 			string cacheFilePath = Path.Combine(cacheRootPath, resourceFilename);
 

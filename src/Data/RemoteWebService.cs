@@ -82,7 +82,7 @@ namespace DALTETEC.Photobomb.Data
 		                                              Action onDownloaded, Action onDownloadFailed)
 		{
 			string rootPath = Local.CachedAssetsPath;
-			string downloadURL = (asset == Photo.ImageAsset.Base) ? photo.BaseImagePath : photo.MaskImagePath;
+			string downloadURL = (asset == Photo.ImageAsset.BaseImage) ? photo.BaseImagePath : photo.MaskImagePath;
 			string fileName = Path.GetFileName(downloadURL);
 			string cachedDownloadPath = Path.Combine(rootPath, fileName);
 

@@ -24,7 +24,7 @@ namespace DALTETEC.Photobomb.Native
         {
             ValroRa.Mobile.NativeBridge.Initialize();
 
-            _instance = new NativeAndroid();
+            _instance = Application.platform == RuntimePlatform.Android ? new NativeAndroid() : new NativeDesktop();
 
             _instance.Setup();
         }

@@ -1,0 +1,10 @@
+using DALTETEC.Photobomb.Model;
+
+namespace DALTETEC.Photobomb.Controller
+{
+    public interface IPhotoAvailabilityDelegate
+    {
+        void OnPhotoAvailable(Photo photo);
+        void OnNoPhotosFound();
+    }
+}
