@@ -25,7 +25,7 @@ public abstract class Harness : IDisposable
 
     protected Harness()
     {
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "photobomb-tests", Guid.NewGuid().ToString("N"));
+        Application.persistentDataPath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "photobomb-tests", Guid.NewGuid().ToString("N"))).FullName;
         Application.isEditor = false;
         Application.platform = RuntimePlatform.LinuxPlayer;
         WebCamTexture.devices = new WebCamDevice[0];
