@@ -51,7 +51,7 @@ namespace DALTETEC.Photobomb.UI
 		/// </summary>
 		void OnDestroy()
 		{
-			if(Session.Delegate == this)
+			if(ReferenceEquals(Session.Delegate, this))
 			{
 				Session.Delegate = null;
 			}
