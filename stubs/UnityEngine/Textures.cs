@@ -79,7 +79,7 @@ namespace UnityEngine
             Resize(image.Width, image.Height);
             for (var i = 0; i < _pixels.Length; i++)
             {
-                var p = ((height - 1 - i / width) * width + i % width) * 4;
+                var p = ByteOffset(i);
                 _pixels[i] = new Color(image.Data[p] / 255f, image.Data[p + 1] / 255f, image.Data[p + 2] / 255f, image.Data[p + 3] / 255f);
             }
             return true;
@@ -90,7 +90,7 @@ namespace UnityEngine
             var data = new byte[_pixels.Length * 4];
             for (var i = 0; i < _pixels.Length; i++)
             {
-                var p = ((height - 1 - i / width) * width + i % width) * 4;
+                var p = ByteOffset(i);
                 var c = _pixels[i];
                 data[p] = ToByte(c.r);
                 data[p + 1] = ToByte(c.g);
@@ -103,6 +103,9 @@ namespace UnityEngine
                 return stream.ToArray();
             }
         }
+
+        /// Where pixel i (bottom row first, as Unity) lies in RGBA bytes stored top row first, as PNG.
+        private int ByteOffset(int i) => ((height - 1 - i / width) * width + i % width) * 4;
 
         private static byte ToByte(float f) => (byte)System.MathF.Round(Mathf.Clamp(f, 0f, 1f) * 255f);
     }
