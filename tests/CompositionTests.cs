@@ -50,6 +50,7 @@ public class CompositionTests : Harness
         composition.TakeButton.onClick.Invoke();
         Assert.IsType<LoadingScreen>(Top);
         var share = RunUntilPresented<ShareScreen>();
+        Assert.True(Session.RenderCamera.camera.targetTexture == null, "The render texture is kept.");
         Assert.Equal(120, share.CompositionImage.texture.width);
         Assert.Equal(80, share.CompositionImage.texture.height);
         var png = new Texture2D(2, 2);

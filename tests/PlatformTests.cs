@@ -59,6 +59,7 @@ public class PlatformTests : Harness
         Start();
         var thumbnail = Session.RenderCamera.RenderThumbnail(new Texture2D(200, 100), 64);
         Assert.Equal((64, 64), (thumbnail.width, thumbnail.height));
+        Assert.True(Session.RenderCamera.camera.targetTexture == null, "The render texture is kept.");
 
         var cameraTransform = Session.RenderCamera.transform;
         var quad = Enumerable.Range(0, cameraTransform.childCount).Select(cameraTransform.GetChild).Single(t => t.gameObject.name == "thumbnail");

@@ -105,6 +105,17 @@ public class ScreenTests : Harness
     }
 
     [Fact]
+    public void WithOnlyAFrontCameraSwitchCameraKeepsItsCapture()
+    {
+        var colorKey = OpenColorKey(new WebCamDevice("front", true));
+        Assert.True(colorKey.SwitchCameraButton.gameObject.activeSelf);
+        colorKey.SwitchCameraButton.onClick.Invoke();
+        Run(2);
+        Assert.Equal("front", colorKey.CaptureOutput.CaptureTexture.deviceName);
+        Assert.True(colorKey.CaptureOutput.CaptureTexture.isPlaying);
+    }
+
+    [Fact]
     public void BackAndAndroidBackKeyStopTheCaptureAndReturnToThePreview()
     {
         var colorKey = OpenColorKey(new WebCamDevice("back", false));

@@ -72,7 +72,7 @@ public class SyncTests : Harness
     }
 
     [Fact]
-    public void TwoRequestsForOneAssetShareOneDownloadAndALaterOneUsesTheCache()
+    public void RequestsForOneAssetShareOneDownloadEvenWithoutACallbackAndALaterOneUsesTheCache()
     {
         using (var server = new Server())
         {
@@ -81,6 +81,7 @@ public class SyncTests : Harness
             var photo = new Photo { BaseImagePath = "https://assets.photos.example/photobomb/images/dam-1932.png" };
             var downloaded = 0;
 
+            Remote.Instance.DownloadPhotoAsset(photo, Photo.ImageAsset.BaseImage, null);
             Remote.Instance.DownloadPhotoAsset(photo, Photo.ImageAsset.BaseImage, () => downloaded++);
             Remote.Instance.DownloadPhotoAsset(photo, Photo.ImageAsset.BaseImage, () => downloaded++);
             RunUntil(() => downloaded == 2);

@@ -145,6 +145,8 @@ namespace DALTETEC.Photobomb.Controller
 			result.ReadPixels(new Rect(0f, 0f, camera.targetTexture.width, camera.targetTexture.height), 0, 0);
 			RenderTexture.active = cache;
 			result.Apply();
+			camera.targetTexture = null;
+			Destroy(cameraTexture);
 
 			if (clear) {
 				if (background != null) {
@@ -217,8 +219,10 @@ namespace DALTETEC.Photobomb.Controller
 			result.ReadPixels(new Rect(0f, 0f, camera.targetTexture.width, camera.targetTexture.height), 0, 0);
 			RenderTexture.active = null;
 			result.Apply();
+			camera.targetTexture = null;
 
 			Destroy(thumbnail);
+			Destroy(cameraTexture);
 
 			return result;
 		}

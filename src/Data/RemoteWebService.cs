@@ -119,7 +119,9 @@ namespace DALTETEC.Photobomb.Data
 					Debug.Log("Downloaded " + Path.GetFileName(downloadURL) + " (" + response.bytesDownloaded + " bytes).");
 					
 					foreach (Action successHandler in operation.DownloadSuccessHandlers) {
-						successHandler();
+						if (successHandler != null) {
+							successHandler();
+						}
 					}
 					operation.DownloadSuccessHandlers.Clear();
 					operation.DownloadFailureHandlers.Clear();

@@ -260,6 +260,11 @@ namespace DALTETEC.Photobomb.UI
 		/// </summary>
 		public void SwitchCamera()
 		{
+			if(_frontCameraDeviceID == -1 || _backCameraDeviceID == -1)
+			{
+				return;
+			}
+
 			bool currentIsFront = ActiveCamera.isFrontFacing;
 			StopCapture();
 			
