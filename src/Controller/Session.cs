@@ -64,7 +64,7 @@ namespace DALTETEC.Photobomb.Controller
                 UIController.DismissView(sender, UIViewPresentationStyle.Immediate);
             }
 
-            return screen as T;
+            return screen;
         }
 
         public static void SetActivePhoto(string photoID)
@@ -244,7 +244,7 @@ namespace DALTETEC.Photobomb.Controller
 
         private static IEnumerator LoadLocalPhotoAsset(Photo photo, Photo.ImageAsset asset, Action<Texture2D> onLoaded, Action onError)
         {
-            var yieldTime1 = new WaitForEndOfFrame();
+            var waitForEndOfFrame = new WaitForEndOfFrame();
 
             var imagePath = asset == Photo.ImageAsset.BaseImage ? photo.BaseImagePath : photo.MaskImagePath;
             var absoluteFilePath = "file://" + Path.Combine(Local.CachedAssetsPath, Path.GetFileName(imagePath));
@@ -253,7 +253,7 @@ namespace DALTETEC.Photobomb.Controller
 
             while (!request.isDone)
             {
-                yield return yieldTime1;
+                yield return waitForEndOfFrame;
             }
 
             if (!string.IsNullOrEmpty(request.error))
