@@ -129,7 +129,7 @@ namespace DALTETEC.Photobomb.Controller
 				watermark.renderer.material.renderQueue = WatermarkLayerDepth;
 				watermark.renderer.material.mainTexture = WatermarkTexture;
 				watermark.transform.parent = transform;
-				watermark.transform.position = new Vector3(parameters.background.width / 2f - WatermarkTexture.width / 2f - inset, -(float)parameters.background.height / 2f + WatermarkTexture.height / 2f + inset, LayerZOffset);
+				watermark.transform.position = new Vector3(parameters.background.width / 2f - WatermarkTexture.width / 2f - inset, -parameters.background.height / 2f + WatermarkTexture.height / 2f + inset, LayerZOffset);
 				watermark.transform.localScale = new Vector3(WatermarkTexture.width, WatermarkTexture.height, 1f);
 				watermark.layer = LayerMask.NameToLayer(RenderLayerName);
 			}
@@ -195,9 +195,9 @@ namespace DALTETEC.Photobomb.Controller
 			thumbnail.renderer.material.renderQueue = BackgroundLayerDepth;
 			thumbnail.renderer.material.mainTexture = image;
 			thumbnail.transform.parent = camera.gameObject.transform;
-			thumbnail.transform.position = new Vector3(0f, 0f, 10);
+			thumbnail.transform.position = new Vector3(0f, 0f, LayerZOffset);
 			thumbnail.transform.localScale = new Vector3(size, size, 1f);
-			thumbnail.layer = LayerMask.NameToLayer("Render");
+			thumbnail.layer = LayerMask.NameToLayer(RenderLayerName);
 			
 			Rect thumbnailRect = new Rect(0f, 0f, 1f, 1f);
 			if (aspectRatio > 1) {
