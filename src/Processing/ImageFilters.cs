@@ -80,7 +80,7 @@ namespace DALTETEC.Photobomb.Processing
             public float PixelAlphaTreshold = 0.9f;
             public float TileAlphaTreshold = 0.01f;
             public float IslandCoverageTreshold = 0.05f;
-            public int TileSize = 16;
+            public int TileSize = DefaultTileSize;
             public bool RemoveTransparency = true;
         }
  
