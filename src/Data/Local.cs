@@ -113,7 +113,7 @@ namespace DALTETEC.Photobomb.Data
 			if (_verboseDebugOutput) {
 				Debug.Log("Pulling photos from remote.");
 			}
-			Remote.Instance.FetchPhotos(new Action<List<Photo>>((remotePhotos) => {
+			Remote.Instance.FetchPhotos((remotePhotos) => {
 				if (_verboseDebugOutput) {
 					Debug.Log(string.Format("Received {0} photos from remote.", remotePhotos.Count));
 				}
@@ -171,7 +171,7 @@ namespace DALTETEC.Photobomb.Data
 				}, onFailure);
 
 				FetchLocalPhotos(onSuccess, onFailure);
-			}), onFailure);
+			}, onFailure);
 		}
 
 		private static string EscapeSql(object value)

@@ -57,10 +57,10 @@ namespace DALTETEC.Photobomb.UI
 				this.DateText.text = string.Empty + convertedDate.Year;				
 				
 				this.ThumbnailImage.gameObject.SetActive(false);
-				Session.GetLocalPhotoAsset(_photo, Photo.ImageAsset.BaseImage, new System.Action<Texture2D>((Texture2D texture) =>
+				Session.GetLocalPhotoAsset(_photo, Photo.ImageAsset.BaseImage, (Texture2D texture) =>
 				{
 					SetThumbnailTexture(texture);
-				}), null);
+				}, null);
 			} 
 		}
 		
