@@ -138,7 +138,7 @@ namespace DALTETEC.Photobomb.UI
 		}
 		
 		/// <summary>
-		/// Enumerates the camera devices and cach's the deviceIDs
+		/// Enumerates the camera devices and caches the deviceIDs
 		/// </summary>
 		void EnumerateCameras()
 		{
